@@ -221,6 +221,10 @@ public class GameController : MonoBehaviour
     public void TeleportToSpawnPoint(SpawnPoint spawn)
     {
         player.transform.position = spawn.GetPosition();
+        if (Globals.Instance.isTraining)
+        {
+            Globals.Instance.trainingRespawnPointName = spawn.spawnName;
+        }
     }
 
     void Update()

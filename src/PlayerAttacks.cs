@@ -1,0 +1,8 @@
+public enum PlayerAttacks
+{
+    SideGround,
+    UpGround,
+    SideAir,
+    UpAir,
+    DownAir,
+}

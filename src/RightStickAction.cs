@@ -1,0 +1,6 @@
+public enum RightStickAction
+{
+    Attack = 0,
+    Shine,
+    Dash,
+}
