@@ -18,7 +18,7 @@ public static class Program
   press <control>          hold a control, e.g. press <Keyboard>/space
   release <control>        let it go
   move <stick> <x> <y>     e.g. move <Gamepad>/leftStick 1 0
-  tap <control> [frames]   press, run frames (1), release
+  tap <control> [frames]   press, run frames (1), release, run a frame
   frames <n>               run n frames of 1/60 s
   wait <seconds>           run frames in real time (lets web requests finish)
   click <object path>      point at a button, press and release it
@@ -75,6 +75,7 @@ public static class Program
                 InputSystem.Press(words[1]);
                 EngineLoop.Frames(words.Length > 2 ? int.Parse(words[2]) : 1);
                 InputSystem.Release(words[1]);
+                EngineLoop.Frame();
                 break;
             case "frames": EngineLoop.Frames(int.Parse(words[1])); break;
             case "wait":
@@ -133,7 +134,7 @@ public static class Program
         return i >= 0 && i + 1 < args.Length ? args[i + 1] : fallback;
     }
 
-    static int FreePort()
+    public static int FreePort()
     {
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

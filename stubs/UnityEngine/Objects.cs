@@ -45,6 +45,10 @@ namespace UnityEngine
         {
             if (obj is null || obj.destroyed || obj.pendingDestroy) return;
             obj.pendingDestroy = true;
+            if (obj is GameObject go)
+            {
+                foreach (Component c in go.transform.Subtree().SelectMany(t => t.gameObject.components)) c.pendingDestroy = true;
+            }
             EngineLoop.pendingDestroys.Add(obj);
         }
 

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs the example's scenes on the engine stand-in, as the host program does.
+/// </summary>
+static class Game
+{
+    public const string Jump = "<Keyboard>/space", Attack = "<Keyboard>/x", Right = "<Keyboard>/rightArrow", Pause = "<Keyboard>/escape";
+    public static readonly List<string> Logs = new List<string>();
+
+    static Game()
+    {
+        Application.logMessageReceived += (message, stack, type) => Logs.Add(message);
+    }
+
+    public static void Load(string scene = Scenes.Level, string village = "anar", bool training = false, bool tutorial = false, string url = null)
+    {
+        EngineLoop.Reset();
+        Logs.Clear();
+        // Unity resets the scripts' statics when play starts.
+        typeof(MusicBehaviour).GetField("AudioBegin", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        Scenes.Register();
+        Globals.Instance.currentVillage = village;
+        Globals.Instance.isTraining = training;
+        Globals.Instance.showTutorial = tutorial;
+        Globals.Instance.HENS_URL = url;
+        EngineLoop.LoadScene(scene);
+        EngineLoop.Frame();
+    }
+
+    public static Player Player { get { return UnityEngine.Object.FindObjectOfType<Player>(); } }
+
+    public static GameObject Find(string path) { return GameObject.Find(path); }
+
+    public static string Text(string path) { return Find(path).GetComponent<Text>().text; }
+
+    /// <summary>Holds a control for some frames, then lets it go for one.</summary>
+    public static void Tap(string control, int frames = 1)
+    {
+        InputSystem.Press(control);
+        EngineLoop.Frames(frames);
+        InputSystem.Release(control);
+        EngineLoop.Frame();
+    }
+
+    public static void Click(string path)
+    {
+        Button button = Find(path).GetComponent<Button>();
+        button.OnPointerEnter();
+        button.OnPointerDown();
+        button.OnPointerUp();
+        button.OnPointerExit();
+    }
+
+    public static bool Until(Func<bool> condition, int frames = 600)
+    {
+        for (int i = 0; i < frames && !condition(); i++) EngineLoop.Frame();
+        return condition();
+    }
+
+    /// <summary>Frames in real time, for web requests to come back.</summary>
+    public static bool UntilAnswered(Func<bool> condition)
+    {
+        for (int i = 0; i < 500 && !condition(); i++)
+        {
+            EngineLoop.Frame();
+            Thread.Sleep(10);
+        }
+        return condition();
+    }
+
+    /// <summary>Holds right for some frames, then waits for the player to stop.</summary>
+    public static void Walk(int frames)
+    {
+        InputSystem.Press(Right);
+        EngineLoop.Frames(frames);
+        InputSystem.Release(Right);
+        Until(() => Player.velocity.x == 0);
+    }
+
+    /// <summary>Jump starts the run; walking right and attacking breaks the three targets.</summary>
+    public static void BreakAllTargets()
+    {
+        Tap(Jump);
+        foreach (int frames in new[] { 8, 12, 12 })
+        {
+            Walk(frames);
+            Tap(Attack);
+            EngineLoop.Frames(15);
+        }
+    }
+}

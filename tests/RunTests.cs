@@ -1,0 +1,120 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+public class RunTests
+{
+    [Fact]
+    public void RunFromSpawnBreaksEveryTargetAndShowsTheFinishTime()
+    {
+        Game.Load(training: true);
+        // Snapped to the ground with a gap of six shell radii.
+        Assert.Equal(0.86f, Game.Player.rb2d.position.y, 3);
+
+        Game.Tap(Game.Jump);
+        Assert.True(GameController.instance.gameStarted);
+        Game.Walk(8);
+        Assert.Equal("x03", Game.Text("Canvas/Targets"));
+        Game.Tap(Game.Attack);
+        Assert.True(Game.Until(() => Game.Text("Canvas/Targets") == "x02", 15));
+        Assert.NotNull(GameObject.Find("FX_death(Clone)"));
+        EngineLoop.Frames(15);
+        Game.Walk(12);
+        Game.Tap(Game.Attack);
+        EngineLoop.Frames(15);
+        Game.Walk(12);
+        InputSystem.Press(Game.Attack);
+
+        Assert.True(Game.Until(() => Game.Find("Canvas/Success") != null, 15));
+        Assert.Empty(GameObject.FindGameObjectsWithTag("Target"));
+        string finish = Game.Text("Canvas/Success/Description");
+        Assert.Equal(Globals.formatTime(Time.time - GameController.instance.gameStartTime, false), finish);
+        Assert.Matches(@"^00:0\d\.\d\d$", finish);
+    }
+
+    [Fact]
+    public void FormatTimeFloorsTheHundredths()
+    {
+        Assert.Equal("01:23.45", Globals.formatTime(83.456f, false));
+        Assert.Equal("00:00.00", Globals.formatTime(0.009f, false));
+    }
+
+    static float HighestJump(int heldFrames)
+    {
+        Game.Load();
+        Game.Tap(Game.Jump);
+        float start = Game.Player.rb2d.position.y, highest = start;
+        InputSystem.Press(Game.Jump);
+        for (int i = 0; i < 60; i++)
+        {
+            if (i == heldFrames) InputSystem.Release(Game.Jump);
+            EngineLoop.Frame();
+            highest = Mathf.Max(highest, Game.Player.rb2d.position.y);
+        }
+        return highest - start;
+    }
+
+    [Fact]
+    public void HeldJumpRisesHigherThanATap()
+    {
+        float full = HighestJump(30), shortJump = HighestJump(1);
+
+        Assert.True(shortJump > 0.5f, "short jump " + shortJump);
+        Assert.True(full > 2 * shortJump, "full " + full + " short " + shortJump);
+    }
+
+    [Fact]
+    public void DoubleJumpIsSpentUntilLanding()
+    {
+        Game.Load();
+        Game.Tap(Game.Jump);
+        for (int landing = 0; landing < 2; landing++)
+        {
+            Game.Until(() => Game.Player.rb2d.position.y < 0.82f);
+            EngineLoop.Frames(10);
+            Game.Tap(Game.Jump, 12);
+            Game.Until(() => Game.Player.velocity.y < 0);
+            Game.Tap(Game.Jump);
+            Assert.True(Game.Player.velocity.y > 15);
+            Game.Until(() => Game.Player.velocity.y < 0);
+            Game.Tap(Game.Jump);
+            Assert.True(Game.Player.velocity.y < 0);
+        }
+    }
+
+    [Fact]
+    public void TouchingTheDeadlyBlockReloadsTheLevel()
+    {
+        Game.Load();
+        GameController first = GameController.instance;
+        Game.Tap(Game.Jump);
+        Game.Player.rb2d.position = new Vector2(27, 0.81f);
+        InputSystem.Press(Game.Right);
+
+        Assert.True(Game.Until(() => GameController.instance != first, 200));
+        EngineLoop.Frame();
+        Assert.Equal(0.86f, Game.Player.rb2d.position.y, 3);
+        Assert.False(GameController.instance.gameStarted);
+    }
+
+    [Fact]
+    public void AttackOnASwitchAddsItsPushOnce()
+    {
+        Game.Load();
+        Game.Tap(Game.Jump);
+        Game.Player.rb2d.position = new Vector2(16.8f, 0.81f);
+        EngineLoop.Frames(5);
+        FlowerSwitch flower = Object.FindObjectOfType<FlowerSwitch>();
+
+        Game.Tap(Game.Attack);
+        Assert.True(Game.Until(() => flower.activated, 10));
+        Assert.True(Game.Player.velocity.x < -15);
+
+        Game.Until(() => Game.Player.velocity.x == 0 && Game.Player.rb2d.position.y < 0.9f);
+        Game.Player.rb2d.position = new Vector2(16.8f, 0.81f);
+        Game.Tap(Game.Attack);
+        EngineLoop.Frames(12);
+        Assert.Equal(0, Game.Player.velocity.x);
+    }
+}
