@@ -68,9 +68,9 @@ static class Game
     }
 
     /// <summary>Frames in real time, for web requests to come back.</summary>
-    public static bool UntilAnswered(Func<bool> condition)
+    public static bool UntilAnswered(Func<bool> condition, int frames = 500)
     {
-        for (int i = 0; i < 500 && !condition(); i++)
+        for (int i = 0; i < frames && !condition(); i++)
         {
             EngineLoop.Frame();
             Thread.Sleep(10);
@@ -87,15 +87,19 @@ static class Game
         Until(() => Player.velocity.x == 0);
     }
 
-    /// <summary>Jump starts the run; walking right and attacking breaks the three targets.</summary>
-    public static void BreakAllTargets()
+    /// <summary>Walks right and attacks the three targets; returns the frame that broke the last one.</summary>
+    public static int BreakAllTargets()
     {
-        Tap(Jump);
         foreach (int frames in new[] { 8, 12, 12 })
         {
             Walk(frames);
-            Tap(Attack);
+            int left = GameObject.FindGameObjectsWithTag("Target").Length;
+            InputSystem.Press(Attack);
+            Until(() => GameObject.FindGameObjectsWithTag("Target").Length < left, 15);
+            InputSystem.Release(Attack);
+            if (left == 1) break;
             EngineLoop.Frames(15);
         }
+        return Time.frameCount;
     }
 }

@@ -14,23 +14,17 @@ public class RunTests
 
         Game.Tap(Game.Jump);
         Assert.True(GameController.instance.gameStarted);
-        Game.Walk(8);
         Assert.Equal("x03", Game.Text("Canvas/Targets"));
-        Game.Tap(Game.Attack);
-        Assert.True(Game.Until(() => Game.Text("Canvas/Targets") == "x02", 15));
-        Assert.NotNull(GameObject.Find("FX_death(Clone)"));
-        EngineLoop.Frames(15);
-        Game.Walk(12);
-        Game.Tap(Game.Attack);
-        EngineLoop.Frames(15);
-        Game.Walk(12);
-        InputSystem.Press(Game.Attack);
+        Game.BreakAllTargets();
 
-        Assert.True(Game.Until(() => Game.Find("Canvas/Success") != null, 15));
         Assert.Empty(GameObject.FindGameObjectsWithTag("Target"));
+        Assert.NotNull(GameObject.Find("FX_death(Clone)"));
+        Assert.NotNull(Game.Find("Canvas/Success"));
         string finish = Game.Text("Canvas/Success/Description");
         Assert.Equal(Globals.formatTime(Time.time - GameController.instance.gameStartTime, false), finish);
         Assert.Matches(@"^00:0\d\.\d\d$", finish);
+        EngineLoop.Frame();
+        Assert.Equal("x00", Game.Text("Canvas/Targets"));
     }
 
     [Fact]

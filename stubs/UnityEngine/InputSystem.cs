@@ -178,7 +178,7 @@ namespace UnityEngine.InputSystem
 
         public string name { get; internal set; }
         public InputActionType type { get; internal set; }
-        public IReadOnlyList<InputBinding> bindings { get { return bindingList; } }
+        public IReadOnlyList<InputBinding> bindings { get { return bindingList.ToArray(); } }
         public bool triggered { get; private set; }
         public InputActionPhase phase { get; private set; } = InputActionPhase.Disabled;
 

@@ -1,0 +1,101 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+public class ControlsTests
+{
+    static void OpenControls()
+    {
+        Game.Load();
+        Game.Tap(Game.Jump);
+        Game.Tap(Game.Pause);
+        Game.Click("Canvas/Pause/ControlsButton");
+        EngineLoop.Frame();
+    }
+
+    static string[] Column(string container, string text)
+    {
+        return Game.Find("Canvas/Controls/" + container).GetComponentsInChildren<ControlRebindElement>().Select(row => text == "action" ? row.actionText.text : row.inputText.text).ToArray();
+    }
+
+    [Fact]
+    public void ControlsScreenHasOneRowPerBindingInItsDeviceColumn()
+    {
+        OpenControls();
+
+        Assert.Equal(new[] { "Saut", "Attaques", "Dash", "Surcharge", "Pause" }, Column("Clavier", "action"));
+        Assert.Equal(new[] { "SPACE", "X", "C", "V", "ESCAPE" }, Column("Clavier", "input"));
+        Assert.Equal(new[] { "BUTTONSOUTH", "BUTTONWEST", "BUTTONEAST", "RIGHTSHOULDER", "START" }, Column("Manette", "input"));
+        Assert.Equal(-120, Game.Find("Canvas/Controls/Clavier").transform.GetChild(2).GetComponent<RectTransform>().anchoredPosition.y);
+        Assert.Equal("Attaque", Game.Text("Canvas/Controls/RightStickRow/Input"));
+    }
+
+    [Fact]
+    public void RebindIsSavedAndTheReloadedLevelStartsOnTheNewKey()
+    {
+        OpenControls();
+        Game.Click("Canvas/Controls/Clavier/ControlRow(Clone)");
+        Assert.Equal("", Game.Text("Canvas/Controls/Clavier/ControlRow(Clone)/Input"));
+
+        Game.Tap("<Keyboard>/k");
+        Assert.Equal("K", Game.Text("Canvas/Controls/Clavier/ControlRow(Clone)/Input"));
+        Assert.Equal("/Keyboard/k", PlayerPrefs.GetString("Jump/0"));
+
+        Game.Click("Canvas/Pause/Restart");
+        EngineLoop.Frames(2);
+        Game.Tap(Game.Jump);
+        Assert.False(GameController.instance.gameStarted);
+        Game.Tap("<Keyboard>/k");
+        Assert.True(GameController.instance.gameStarted);
+    }
+
+    [Fact]
+    public void RightStickRowCyclesAndWraps()
+    {
+        OpenControls();
+        string[] labels = new string[3];
+        for (int i = 0; i < 3; i++)
+        {
+            Game.Click("Canvas/Controls/RightStickRow");
+            labels[i] = Game.Text("Canvas/Controls/RightStickRow/Input");
+        }
+
+        Assert.Equal(new[] { "Surcharge", "Dash", "Attaque" }, labels);
+        Assert.Equal((int)RightStickAction.Attack, PlayerPrefs.GetInt(RightStickActionHelper.PREF_NAME));
+    }
+
+    [Fact]
+    public void PauseTogglesThePauseScreenAndTimeOnlyDuringARun()
+    {
+        Game.Load();
+        Game.Tap(Game.Pause);
+        Assert.Null(Game.Find("Canvas/Pause"));
+
+        Game.Tap(Game.Jump);
+        Game.Tap(Game.Pause);
+        Assert.NotNull(Game.Find("Canvas/Pause"));
+        Assert.Null(Game.Find("Canvas/Pause/TrainingOptions"));
+        Assert.Equal(0f, Time.timeScale);
+        Vector2 position = Game.Player.rb2d.position;
+        EngineLoop.Frames(10);
+        Assert.Equal(position, Game.Player.rb2d.position);
+
+        Game.Tap(Game.Pause);
+        Assert.Null(Game.Find("Canvas/Pause"));
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void F4ReloadsTheLevelDuringARun()
+    {
+        Game.Load();
+        Game.Tap(Game.Jump);
+        GameController first = GameController.instance;
+
+        Game.Tap("<Keyboard>/f4");
+
+        Assert.NotSame(first, GameController.instance);
+        Assert.False(GameController.instance.gameStarted);
+    }
+}
