@@ -82,7 +82,7 @@ public static class Scenes
         GameObject cameraObject = Make("Main Camera", null, 0, 1);
         cameraObject.AddComponent<Camera>();
         CameraBehaviour cameraBehaviour = cameraObject.AddComponent<CameraBehaviour>();
-        cameraBehaviour.cameraBounds = new[] { new Rect(-10, -4, 70, 24) };
+        cameraBehaviour.cameraBounds = new[] { new Rect(-10, -4, 32, 24), new Rect(22, -4, 40, 24) };
 
         Box<BoxCollider2D>(Make("Ground", null, 22, -1), 60, 2, false);
         Box<BoxCollider2D>(Make("Wall", null, -7, 5), 2, 10, false);
