@@ -61,7 +61,6 @@ namespace UnityEngine
         public void ResetTrigger(string name) { parameters[name] = false; }
         public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
         public int GetInteger(string name) { return parameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
-        public float GetFloat(string name) { return parameters.TryGetValue(name, out object v) && v is float f ? f : 0f; }
     }
 
     public struct AnimatorStateInfo { }
