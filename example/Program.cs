@@ -26,6 +26,7 @@ public static class Program
   slide <object path> <v>  set a slider's value
   send <object path> <method> [true|false|number|text]   a message, as an inspector-wired event
   show                     the scene, the player and every active text
+  help                     this list
   quit";
 
     public static int Main(string[] args)
@@ -97,6 +98,7 @@ public static class Program
             case "slide": Find(words[1]).GetComponent<Slider>().value = Number(words[2]); break;
             case "send": Find(words[1]).SendMessage(words[2], words.Length > 3 ? Argument(string.Join(" ", words.Skip(3))) : null); break;
             case "show": Show(); break;
+            case "help": Console.WriteLine(Help); break;
             default: throw new ArgumentException(words[0]);
         }
     }
