@@ -45,7 +45,7 @@ namespace UnityEngine.UI
     /// <summary>The pointer calls change its state, and each change calls DoStateTransition.</summary>
     public class Selectable : MonoBehaviour
     {
-        protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
+        protected enum SelectionState { Normal, Highlighted, Pressed }
 
         bool pointerInside;
 
