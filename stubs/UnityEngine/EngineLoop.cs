@@ -161,9 +161,7 @@ namespace UnityEngine
 
         static IEnumerable<MonoBehaviour> Running()
         {
-            return objects.Where(go => go.inWorld && go.activeInHierarchy)
-                .SelectMany(go => go.components).OfType<MonoBehaviour>()
-                .Where(b => b.enabled && b.awoken && !b.destroyed && !b.pendingDestroy).ToArray();
+            return LiveComponents(typeof(MonoBehaviour)).Cast<MonoBehaviour>().Where(b => b.enabled && b.awoken && !b.pendingDestroy).ToArray();
         }
 
         static void CallStarts()
