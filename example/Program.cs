@@ -1,6 +1,6 @@
 // The host's part (what Unity's player does): starts the event server stand-in unless --hens-url names
 // one, loads the first scene, then reads commands from standard input, one per line, feeding input and
-// running frames. "help" lists the commands.
+// running frames, and after each one prints what the screens show. "help" lists the commands.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -25,7 +25,6 @@ public static class Program
   hover <object path>      point at a button; leave <object path> moves away
   slide <object path> <v>  set a slider's value
   send <object path> <method> [true|false|number|text]   a message, as an inspector-wired event
-  show                     the scene, the player and every active text
   help                     this list
   quit";
 
@@ -45,6 +44,7 @@ public static class Program
         Globals.Instance.externalId = Option(args, "--external-id", "player-1");
         EngineLoop.LoadScene(Option(args, "--scene", "MainMenu"));
         EngineLoop.Frame();
+        Show();
 
         string line;
         while ((line = Console.ReadLine()) != null)
@@ -55,6 +55,7 @@ public static class Program
             try
             {
                 Run(words);
+                if (words[0] != "help") Show();
             }
             catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException)
             {
@@ -97,7 +98,6 @@ public static class Program
             case "leave": Find(words[1]).GetComponent<Selectable>().OnPointerExit(); break;
             case "slide": Find(words[1]).GetComponent<Slider>().value = Number(words[2]); break;
             case "send": Find(words[1]).SendMessage(words[2], words.Length > 3 ? Argument(string.Join(" ", words.Skip(3))) : null); break;
-            case "show": Show(); break;
             case "help": Console.WriteLine(Help); break;
             default: throw new ArgumentException(words[0]);
         }
@@ -106,6 +106,7 @@ public static class Program
     static void Show()
     {
         Console.WriteLine("scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + ", frame " + Time.frameCount + ", time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture));
+        Console.WriteLine("screens: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<RectTransform>().Where(r => r.parent && r.parent.name == "Canvas").Select(r => r.name)));
         Player player = UnityEngine.Object.FindObjectOfType<Player>();
         if (player)
         {
