@@ -73,12 +73,7 @@ public static class Program
             case "press": InputSystem.Press(words[1]); break;
             case "release": InputSystem.Release(words[1]); break;
             case "move": InputSystem.Move(words[1], new Vector2(Number(words[2]), Number(words[3]))); break;
-            case "tap":
-                InputSystem.Press(words[1]);
-                EngineLoop.Frames(words.Length > 2 ? int.Parse(words[2]) : 1);
-                InputSystem.Release(words[1]);
-                EngineLoop.Frame();
-                break;
+            case "tap": Tap(words[1], words.Length > 2 ? int.Parse(words[2]) : 1); break;
             case "frames": EngineLoop.Frames(int.Parse(words[1])); break;
             case "wait":
                 for (int i = 0; i < Number(words[1]) * 60; i++)
@@ -87,13 +82,7 @@ public static class Program
                     Thread.Sleep(16);
                 }
                 break;
-            case "click":
-                Button button = Find(words[1]).GetComponent<Button>();
-                button.OnPointerEnter();
-                button.OnPointerDown();
-                button.OnPointerUp();
-                button.OnPointerExit();
-                break;
+            case "click": Click(words[1]); break;
             case "hover": Find(words[1]).GetComponent<Selectable>().OnPointerEnter(); break;
             case "leave": Find(words[1]).GetComponent<Selectable>().OnPointerExit(); break;
             case "slide": Find(words[1]).GetComponent<Slider>().value = Number(words[2]); break;
@@ -101,6 +90,25 @@ public static class Program
             case "help": Console.WriteLine(Help); break;
             default: throw new ArgumentException(words[0]);
         }
+    }
+
+    /// <summary>Holds a control for some frames, then lets it go for one.</summary>
+    public static void Tap(string control, int frames)
+    {
+        InputSystem.Press(control);
+        EngineLoop.Frames(frames);
+        InputSystem.Release(control);
+        EngineLoop.Frame();
+    }
+
+    /// <summary>Points at a button, presses and releases it.</summary>
+    public static void Click(string path)
+    {
+        Button button = Find(path).GetComponent<Button>();
+        button.OnPointerEnter();
+        button.OnPointerDown();
+        button.OnPointerUp();
+        button.OnPointerExit();
     }
 
     static void Show()

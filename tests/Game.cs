@@ -43,23 +43,9 @@ static class Game
 
     public static string Text(string path) { return Find(path).GetComponent<Text>().text; }
 
-    /// <summary>Holds a control for some frames, then lets it go for one.</summary>
-    public static void Tap(string control, int frames = 1)
-    {
-        InputSystem.Press(control);
-        EngineLoop.Frames(frames);
-        InputSystem.Release(control);
-        EngineLoop.Frame();
-    }
+    public static void Tap(string control, int frames = 1) { Program.Tap(control, frames); }
 
-    public static void Click(string path)
-    {
-        Button button = Find(path).GetComponent<Button>();
-        button.OnPointerEnter();
-        button.OnPointerDown();
-        button.OnPointerUp();
-        button.OnPointerExit();
-    }
+    public static void Click(string path) { Program.Click(path); }
 
     public static bool Until(Func<bool> condition, int frames = 600)
     {
