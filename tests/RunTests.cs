@@ -78,6 +78,29 @@ public class RunTests
     }
 
     [Fact]
+    public void HoldingTowardTheWallSlidesDownItAndJumpPushesAway()
+    {
+        const string Left = "<Keyboard>/leftArrow";
+        Game.Load();
+        Game.Tap(Game.Jump);
+        InputSystem.Press(Left);
+        Game.Until(() => Game.Player.rb2d.position.x < -5 && Game.Player.velocity.x == 0);
+        Game.Tap(Game.Jump, 3);
+        System.Reflection.FieldInfo hugging = typeof(Player).GetField("wallHugging", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.True(Game.Until(() => (bool)hugging.GetValue(Game.Player), 30));
+        Game.Until(() => Game.Player.velocity.y < 0);
+        for (int i = 0; i < 20; i++)
+        {
+            EngineLoop.Frame();
+            Assert.True((bool)hugging.GetValue(Game.Player), "step " + i);
+        }
+        Assert.True(Game.Player.velocity.y > -3, "fall " + Game.Player.velocity.y);
+
+        Game.Tap(Game.Jump);
+        Assert.True(Game.Player.velocity.x > 0, "jump " + Game.Player.velocity);
+    }
+
+    [Fact]
     public void TouchingTheDeadlyBlockReloadsTheLevel()
     {
         Game.Load();

@@ -263,7 +263,7 @@ namespace UnityEngine
                 }
                 tMax = Math.Min(tMax, far);
             }
-            if (tMax <= 0 || tMin > tMax || tMin > maxDistance) return false;
+            if (tMax <= 0 || tMin > tMax || tMin > maxDistance + 1e-5f) return false;
             if (tMin < 0)
             {
                 Vector2 apart = origin - center;
