@@ -25,6 +25,7 @@ public static class Program
   hover <object path>      point at a button; leave <object path> moves away
   slide <object path> <v>  set a slider's value
   send <object path> <method> [true|false|number|text]   a message, as an inspector-wired event
+  an object path may end in #n: the n-th active object there, e.g. Canvas/Controls/Clavier/ControlRow(Clone)#2
   help                     this list
   quit";
 
@@ -128,7 +129,15 @@ public static class Program
 
     static string Path(Transform t) { return t.parent ? Path(t.parent) + "/" + t.name : t.name; }
 
-    static GameObject Find(string path) { return GameObject.Find(path) ?? throw new ArgumentException("no active object " + path); }
+    /// <summary>The object at the path; a path ending in #n is the n-th active one there, in the order they were made.</summary>
+    static GameObject Find(string path)
+    {
+        int hash = path.LastIndexOf('#');
+        GameObject found = hash < 0 ? GameObject.Find(path) : UnityEngine.Object.FindObjectsOfType<Transform>()
+            .Where(t => path.StartsWith("/") ? "/" + Path(t) == path.Substring(0, hash) : ("/" + Path(t)).EndsWith("/" + path.Substring(0, hash)))
+            .ElementAtOrDefault(int.Parse(path.Substring(hash + 1)) - 1)?.gameObject;
+        return found ?? throw new ArgumentException("no active object " + path);
+    }
 
     static object Argument(string text)
     {
