@@ -84,7 +84,7 @@ public class RunTests
         Game.Load();
         Game.Tap(Game.Jump);
         InputSystem.Press(Left);
-        Game.Until(() => Game.Player.rb2d.position.x < -5 && Game.Player.velocity.x == 0);
+        Assert.True(Game.Until(() => Game.Player.rb2d.position.x < -5.55f));
         Game.Tap(Game.Jump, 3);
         System.Reflection.FieldInfo hugging = typeof(Player).GetField("wallHugging", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         Assert.True(Game.Until(() => (bool)hugging.GetValue(Game.Player), 30));
