@@ -42,15 +42,15 @@ public class CameraBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Example: size 5, aspect 2, point (10, 3) gives x 5, y 0.5, width 10, height 5.
+    /// Example: size 5, aspect 2, point (10, 3) gives x 0, y -2, width 20, height 10.
     /// </summary>
     private Rect getCameraRect(Vector2 point, float size, float aspect) {
         return new Rect
         {
-            width = size * 2,
-            height = size * 2 / aspect,
-            x = point.x - size,
-            y = point.y - size / aspect
+            width = size * 2 * aspect,
+            height = size * 2,
+            x = point.x - size * aspect,
+            y = point.y - size
         };
     }
 
@@ -139,25 +139,26 @@ public class CameraBehaviour : MonoBehaviour
                 }
             }
 
-            // If the view spills out sideways, the centre is pinned orthographicSize (half the
-            // rect width) in from the edge. If it spills on both sides, the left edge wins.
+            // If the view spills out sideways, the centre is pinned half the rect width
+            // (orthographicSize * aspect) in from the edge. If it spills on both sides, the left
+            // edge wins.
             if (!((maxCornerBound.Value.xMin <= currentCameraBounds.xMin && maxCornerBound.Value.xMax >= currentCameraBounds.xMax))) {
                 if (maxCornerBound.Value.xMin >= currentCameraBounds.xMin) {
-                    newTransform.x = maxCornerBound.Value.xMin + currentCamera.orthographicSize;
+                    newTransform.x = maxCornerBound.Value.xMin + currentCamera.orthographicSize * currentCamera.aspect;
                 } else if (maxCornerBound.Value.xMax <= currentCameraBounds.xMax) {
-                    newTransform.x = maxCornerBound.Value.xMax - currentCamera.orthographicSize;
+                    newTransform.x = maxCornerBound.Value.xMax - currentCamera.orthographicSize * currentCamera.aspect;
                 }
             } else {
                 newTransform.x = nextPosition.x;
             }
 
-            // The same rule applies vertically, using half the rect height; if the view spills
-            // both ways, the bottom edge wins.
+            // The same rule applies vertically, using half the rect height (orthographicSize); if
+            // the view spills both ways, the bottom edge wins.
             if (!((maxCornerBound.Value.yMin <= currentCameraBounds.yMin && maxCornerBound.Value.yMax >= currentCameraBounds.yMax))) {
                 if (maxCornerBound.Value.yMin >= currentCameraBounds.yMin) {
-                    newTransform.y = maxCornerBound.Value.yMin + (currentCamera.orthographicSize / currentCamera.aspect);
+                    newTransform.y = maxCornerBound.Value.yMin + currentCamera.orthographicSize;
                 } else if (maxCornerBound.Value.yMax <= currentCameraBounds.yMax) {
-                    newTransform.y = maxCornerBound.Value.yMax - (currentCamera.orthographicSize / currentCamera.aspect);
+                    newTransform.y = maxCornerBound.Value.yMax - currentCamera.orthographicSize;
                 }
             } else {
                 newTransform.y = nextPosition.y;

@@ -118,17 +118,20 @@ public class WorldTests
         Assert.Equal(Game.Player.rb2d.position.x, cameraBehaviour.transform.position.x);
         Assert.Equal(Game.Player.rb2d.position.y + 1, cameraBehaviour.transform.position.y, 4);
         Assert.True(cameraBehaviour.isPositionInBounds(new Vector2(0, 2)));
-        Assert.False(cameraBehaviour.isPositionInBounds(new Vector2(-9, 2)));
+        Assert.False(cameraBehaviour.isPositionInBounds(new Vector2(-2, 2)));
 
+        // The view is orthographicSize high on each side of the centre, and aspect times that wide.
+        Camera camera = cameraBehaviour.GetComponent<Camera>();
+        float halfWidth = camera.orthographicSize * camera.aspect;
         Game.Player.rb2d.position = new Vector2(-5.6f, 0.81f);
         EngineLoop.Frames(2);
-        Assert.Equal(-5f, cameraBehaviour.transform.position.x, 3);
+        Assert.Equal(-10 + halfWidth, cameraBehaviour.transform.position.x, 3);
         Game.Player.rb2d.position = new Vector2(58.5f, 0.81f);
         EngineLoop.Frames(2);
         float x = cameraBehaviour.transform.position.x;
-        Assert.True(x > -5 && x < 57, "easing: " + x);
+        Assert.True(x > -10 + halfWidth && x < 62 - halfWidth, "easing: " + x);
         EngineLoop.Frames(60);
-        Assert.Equal(57f, cameraBehaviour.transform.position.x, 3);
+        Assert.Equal(62 - halfWidth, cameraBehaviour.transform.position.x, 3);
     }
 
     [Fact]
