@@ -15,6 +15,7 @@ public class ControlRebindElement : MonoBehaviour
 
     public string humanActionName;
     public string actionName;
+    public int bindingIndex;
     public string inputBinding;
     public bool isRebinding = false;
     public Text inputText;

@@ -28,6 +28,7 @@ public class ControlsMenu : MonoBehaviour
     };
     private List<ControlRebindElement> rebindButtons;
     private ControlRebindElement ongoingRebindElement;
+    private InputActionRebindingExtensions.RebindingOperation ongoingRebindOperation;
     private InputActionMap playerInputMap;
     
     void Start()
@@ -41,6 +42,7 @@ public class ControlsMenu : MonoBehaviour
             if (inputAction.type == InputActionType.Button)
             {
 
+                int bindingIndex = 0;
                 foreach (InputBinding binding in inputAction.bindings)
                 {
                     // One row per binding, so an action bound on both devices produces two rows.
@@ -57,6 +59,7 @@ public class ControlsMenu : MonoBehaviour
                         Debug.Log("key name not found: " + inputAction.name);
                     }
                     rebindElement.actionName = inputAction.name;
+                    rebindElement.bindingIndex = bindingIndex++;
                     rebindElement.inputAction = InputActionReference.Create(inputAction);
 
                     RectTransform rectTransform = controlRebindElementGO.GetComponent<RectTransform>();
@@ -108,10 +111,12 @@ public class ControlsMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// Only one row can listen at a time; the others are reset first.
+    /// Only one row can listen at a time; the others are reset first and a rebind still waiting
+    /// for a key is cancelled.
     /// </summary>
     private void OnRebindClick(ControlRebindElement rebindElement)
     {
+        ongoingRebindOperation?.Cancel();
         // disable all other rebindings
         foreach (ControlRebindElement element in rebindButtons)
         {
@@ -125,10 +130,8 @@ public class ControlsMenu : MonoBehaviour
         InputAction myAction = rebindElement.inputAction;
         // Input System requires the action disabled during an interactive rebind.
         myAction.Disable();
-        // Targets the first binding in the row's device group.
-        int bindingIndex = myAction.GetBindingIndex(
-            InputBinding.MaskByGroup(rebindElement.deviceName)
-        );
+        // Targets the row's own binding, so a second binding in the same group keeps its row.
+        int bindingIndex = rebindElement.bindingIndex;
         Debug.Log("binding index: " + bindingIndex +
                 " for group: " +
                 rebindElement.deviceName);
@@ -150,8 +153,14 @@ public class ControlsMenu : MonoBehaviour
             // Disposed before re-enabling to release the operation's resources.
             operation.Dispose();
             myAction.Enable();
+        })
+            .OnCancel(operation =>
+        {
+            operation.Dispose();
+            myAction.Enable();
         });
 
+        ongoingRebindOperation = rebindingOperation;
         rebindingOperation.Start();
     }
 

@@ -1,13 +1,17 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
 public class ControlsTests
 {
-    static void OpenControls()
+    static void OpenControls(InputActionAsset actions = null)
     {
         Game.Load();
+        if (actions != null) GameController.instance.controlsScreen.GetComponent<ControlsMenu>().inputActionList = actions;
         Game.Tap(Game.Jump);
         Game.Tap(Game.Pause);
         Game.Click("Canvas/Pause/ControlsButton");
@@ -35,12 +39,16 @@ public class ControlsTests
     public void RebindIsSavedAndTheReloadedLevelStartsOnTheNewKey()
     {
         OpenControls();
+        // The Attaques row is left for the Saut row before any key: only the Saut row takes the key.
+        Game.Click("Canvas/Controls/Clavier/ControlRow(Clone)#2");
         Game.Click("Canvas/Controls/Clavier/ControlRow(Clone)");
         Assert.Equal("", Game.Text("Canvas/Controls/Clavier/ControlRow(Clone)/Input"));
 
         Game.Tap("<Keyboard>/k");
-        Assert.Equal("K", Game.Text("Canvas/Controls/Clavier/ControlRow(Clone)/Input"));
+        Assert.Equal(new[] { "K", "X" }, Column("Clavier", "input").Take(2));
         Assert.Equal("/Keyboard/k", PlayerPrefs.GetString("Jump/0"));
+        Assert.False(PlayerPrefs.HasKey("Attack/0"));
+        Assert.NotEqual(InputActionPhase.Disabled, GameController.instance.inputActionList["Attack"].phase);
 
         Game.Click("Canvas/Pause/Restart");
         EngineLoop.Frames(2);
@@ -48,6 +56,22 @@ public class ControlsTests
         Assert.False(GameController.instance.gameStarted);
         Game.Tap("<Keyboard>/k");
         Assert.True(GameController.instance.gameStarted);
+    }
+
+    [Fact]
+    public void RebindOfASecondKeyboardRowChangesThatBindingOnly()
+    {
+        JsonNode json = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PlayerControls.inputactions")));
+        json["maps"][0]["bindings"].AsArray().Add(new JsonObject { ["action"] = "Jump", ["path"] = "<Keyboard>/upArrow", ["groups"] = "Keyboard&Mouse" });
+        InputActionAsset actions = InputActionAsset.FromJson(json.ToJsonString());
+        OpenControls(actions);
+        Assert.Equal(new[] { "SPACE", "UPARROW", "X" }, Column("Clavier", "input").Take(3));
+
+        Game.Click("Canvas/Controls/Clavier/ControlRow(Clone)#2");
+        Game.Tap("<Keyboard>/k");
+        Assert.Equal(new[] { "SPACE", "K", "X" }, Column("Clavier", "input").Take(3));
+        Assert.Equal("/Keyboard/k", PlayerPrefs.GetString("Jump/2"));
+        Assert.Equal(new[] { "<Keyboard>/space", "<Gamepad>/buttonSouth", "<Keyboard>/k" }, actions["Jump"].bindings.Select(b => b.effectivePath));
     }
 
     [Fact]

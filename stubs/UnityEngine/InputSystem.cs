@@ -210,11 +210,6 @@ namespace UnityEngine.InputSystem
             bindingList[bindingIndex] = binding;
         }
 
-        public int GetBindingIndex(InputBinding bindingMask)
-        {
-            return bindingList.FindIndex(b => (b.groups ?? "").Split(';').Contains(bindingMask.groups));
-        }
-
         bool IsActuated(Vector2 v) { return type == InputActionType.Button ? v.magnitude >= 0.5f : v != Vector2.zero; }
 
         /// <summary>The strongest of its bindings; a 2D vector composite reads its four parts.</summary>
@@ -286,12 +281,14 @@ namespace UnityEngine.InputSystem
             readonly List<string> excluded = new List<string>();
             string group;
             Action<RebindingOperation> onComplete;
+            Action<RebindingOperation> onCancel;
 
             public InputControl selectedControl { get; private set; }
 
             public RebindingOperation WithControlsExcluding(string path) { excluded.Add(InputSystem.Key(path)); return this; }
             public RebindingOperation WithBindingMask(InputBinding? bindingMask) { group = bindingMask?.groups; return this; }
             public RebindingOperation OnComplete(Action<RebindingOperation> callback) { onComplete = callback; return this; }
+            public RebindingOperation OnCancel(Action<RebindingOperation> callback) { onCancel = callback; return this; }
 
             public RebindingOperation Start()
             {
@@ -300,6 +297,12 @@ namespace UnityEngine.InputSystem
             }
 
             public void Dispose() { InputSystem.rebinds.Remove(this); }
+
+            /// <summary>Stops a rebind still waiting for a control; a completed one is left as it is.</summary>
+            public void Cancel()
+            {
+                if (InputSystem.rebinds.Remove(this)) onCancel?.Invoke(this);
+            }
 
             internal bool Accepts(string key)
             {
