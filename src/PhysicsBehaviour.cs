@@ -256,8 +256,9 @@ public class PhysicsBehaviour : MonoBehaviour
 
             for (int i = 0; i < hitBufferList.Count; i++)
             {
+                // A dry run (applyMovement false) only measures: it sets no contact and kills nothing.
                 // Hit with a deadly
-                if (hitBufferList[i].collider.gameObject.layer == 12.0)
+                if (applyMovement && hitBufferList[i].collider.gameObject.layer == 12.0)
                 {
                     killSelf();
                 }
@@ -266,7 +267,7 @@ public class PhysicsBehaviour : MonoBehaviour
 
                 // Only the first ground hit of a horizontal pass sets the ground normal; vertical
                 // passes can replace it.
-                if (currentNormal.y > minGroundNormalY && !foundHorizontalGround)
+                if (applyMovement && currentNormal.y > minGroundNormalY && !foundHorizontalGround)
                 {
                     if (!yMovement)
                     {
@@ -308,7 +309,7 @@ public class PhysicsBehaviour : MonoBehaviour
                 }
 
 
-                if (Mathf.Abs(currentNormal.y) < maxWallNormalY && !grounded)
+                if (applyMovement && Mathf.Abs(currentNormal.y) < maxWallNormalY && !grounded)
                 {
                     returnBools[1] = true;
                     walled = true;
