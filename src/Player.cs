@@ -515,15 +515,19 @@ public class Player : PhysicsBehaviour
                 }
 
                 if (grounded) {
+                    // A jump that goes through uses up the buffered press.
+                    bufferedJumpInput = -5;
                     squatFrame = fixedFrames;
                     dashFrame = 0f;
                     if (isAttacking()) {
                         cancelAttack();
                     }
                 }else if (wallHugging || walledInInputDirection) {
+                    bufferedJumpInput = -5;
                     startWallJump();
 
                 } else if (canDoubleJump) {
+                    bufferedJumpInput = -5;
                     jumpFrame = fixedFrames;
                     dashFrame = 0f;
 
@@ -623,7 +627,7 @@ public class Player : PhysicsBehaviour
             // dash never slows a faster run. With no stick input the dash goes the way the sprite
             // faces.
             float velo = dashForce > Mathf.Abs(targetVelocity.x) ? dashForce : Mathf.Abs(targetVelocity.x);
-            move.x = (_characterSprite.transform.rotation.eulerAngles.y == 0 ? 1 : -1) * dashForce;
+            move.x = (_characterSprite.transform.rotation.eulerAngles.y == 0 ? 1 : -1) * velo;
         } else if (grounded && inputVector.y <= 0) {
             float velo = dashForce > Mathf.Abs(targetVelocity.x) ? dashForce : Mathf.Abs(targetVelocity.x);
             move.x = Mathf.Sign(inputVector.x) * velo;
@@ -640,10 +644,10 @@ public class Player : PhysicsBehaviour
     }
 
     public void OnDash(InputValue value = null) {
-        // A failed dash is buffered only when bufferedDashInput is -1. TryToDash sets it to -1
-        // whenever it runs, so a repeated press cannot extend the buffer window.
+        // A failed dash is buffered only when no buffered press is still live, so a repeated press
+        // cannot extend the buffer window. A dash that goes through sets it to -1.
         if (value != null || Time.frameCount - bufferedDashInput <= 3) {
-            if(!TryToDash(inputVector) && bufferedDashInput == -1) {
+            if(!TryToDash(inputVector) && Time.frameCount - bufferedDashInput > 3) {
                 bufferedDashInput = Time.frameCount;
             }
         }
@@ -942,9 +946,8 @@ public class Player : PhysicsBehaviour
     }
 
     bool isJumpSquatting() {
-        // This uses rendered frames (Time.frameCount), while squatFrame is stored in fixedFrames,
-        // so the two clocks are compared directly.
-        return squatFrame != null && jumpSquatDuration > Time.frameCount - squatFrame;
+        // squatFrame is stored in fixedFrames, so the squat is timed in fixed steps as in OnJump.
+        return squatFrame != null && jumpSquatDuration > fixedFrames - squatFrame;
     }
 
     void updateStates() {

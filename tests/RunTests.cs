@@ -78,6 +78,45 @@ public class RunTests
     }
 
     [Fact]
+    public void AttackDuringTheJumpSquatComesOutWhenTheJumpLeaves()
+    {
+        Game.Load();
+        Game.Tap(Game.Jump);
+        EngineLoop.Frames(60);
+        Animator animator = Game.Player.GetCharacterAnimator();
+        InputSystem.Press(Game.Jump);
+        EngineLoop.Frame();
+        Game.Tap(Game.Attack);
+        Assert.False(animator.GetBool("isAttacking"));
+
+        Assert.True(Game.Until(() => Game.Player.velocity.y > 0, 10));
+        Assert.True(animator.GetBool("isAttacking"));
+        Assert.Equal((int)PlayerAttacks.SideAir, animator.GetInteger("CurrentAttack"));
+    }
+
+    [Fact]
+    public void JumpBufferedDuringAnAttackSquatsOnce()
+    {
+        Game.Load();
+        Game.Tap(Game.Jump);
+        EngineLoop.Frames(10);
+        System.Reflection.FieldInfo squat = typeof(Player).GetField("squatFrame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Game.Tap(Game.Attack);
+        EngineLoop.Frames(2);
+        InputSystem.Press(Game.Jump);
+        float? first = null;
+        for (int i = 0; i < 20 && Game.Player.velocity.y <= 0; i++)
+        {
+            EngineLoop.Frame();
+            float? now = (float?)squat.GetValue(Game.Player);
+            first = first ?? now;
+            Assert.True(now == null || now == first, "squat restarted at frame " + i);
+        }
+        Assert.NotNull(first);
+        Assert.True(Game.Player.velocity.y > 0);
+    }
+
+    [Fact]
     public void HoldingTowardTheWallSlidesDownItAndJumpPushesAway()
     {
         const string Left = "<Keyboard>/leftArrow";
