@@ -78,7 +78,7 @@ public class Portal : MonoBehaviour
                     tposition = collidedRb.position + toEnd * (transitionlength/cameraTransitionFrames);
                     lengthFound = GameController.instance.cameraController.isPositionInBounds(tposition);
                 }
-                if(transitionlength == cameraTransitionFrames) {
+                if(!lengthFound) {
                     tposition = toPos;
                 }
                 // Sets per-frame camera speed. For example, a distance of 24 gives 24 / 12 = 2.
@@ -110,6 +110,10 @@ public class Portal : MonoBehaviour
     }
 
     void OnTriggerEnter2D(Collider2D collider) {
+        // A running sequence keeps its player: entries are ignored until it resets.
+        if (collidedFrameCount != -1) {
+            return;
+        }
         // Every collider reaching this trigger needs a Player and a Rigidbody2D among its parents.
         collidedPlayer = collider.gameObject.GetComponentInParent<Player>();
         Rigidbody2D colRb = collider.gameObject.GetComponentInParent<Rigidbody2D>();

@@ -110,6 +110,23 @@ public class WorldTests
     }
 
     [Fact]
+    public void PortalKeepsItsPlayerWhenAnotherEntersDuringTheSequence()
+    {
+        Game.Load();
+        Game.Tap(Game.Jump);
+        Player first = Game.Player;
+        first.rb2d.position = new Vector2(23, 0.81f);
+        InputSystem.Press(Game.Right);
+        Assert.True(Game.Until(() => !first.physicsEnabled, 60));
+        InputSystem.Release(Game.Right);
+
+        Player second = Object.Instantiate(first.gameObject).GetComponent<Player>();
+        Assert.True(Game.Until(() => first.physicsEnabled, 60));
+        Assert.True(first.rb2d.position.x < 0, "sent out of the other portal: " + first.rb2d.position);
+        Assert.True(second.rb2d.position.x > 20);
+    }
+
+    [Fact]
     public void CameraKeepsInsideItsBoundsAndEasesWhenTheBoundChanges()
     {
         Game.Load();
