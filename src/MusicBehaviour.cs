@@ -61,9 +61,10 @@ public class MusicBehaviour : MonoBehaviour
             }
             else
             {
-                // This removes only the old component, not its GameObject, which stays alive under
-                // DontDestroyOnLoad.
-                Destroy(instance);
+                // The old player goes with its GameObject, kept alive under DontDestroyOnLoad, and
+                // this scene's music starts.
+                Destroy(instance.gameObject);
+                AudioBegin = false;
                 InitMusic();
             }
         }

@@ -54,6 +54,26 @@ public class WorldTests
     }
 
     [Fact]
+    public void AnotherSceneWithItsOwnMusicPlaysItAndDropsTheOldPlayer()
+    {
+        Game.Load();
+        GameObject oldMusic = Object.FindObjectOfType<MusicMixerBehaviour>().gameObject;
+        EngineLoop.RegisterScene("Forest", () =>
+        {
+            GameObject music = new GameObject("ForestMusic");
+            music.AddComponent<AudioSource>();
+            MusicMixerBehaviour mixer = music.AddComponent<MusicMixerBehaviour>();
+            mixer.audioResources = new[] { new AudioClip { name = "theme_foret" } };
+            mixer.volumeSlider = new GameObject("MusicVolume").AddComponent<Slider>();
+        });
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Forest");
+        EngineLoop.Frames(2);
+
+        Assert.True(oldMusic == null);
+        Assert.True(Object.FindObjectOfType<MusicMixerBehaviour>().GetComponent<AudioSource>().isPlaying);
+    }
+
+    [Fact]
     public void MagicWaterPushesUpAndCrossfadesTheMusic()
     {
         Game.Load();
