@@ -265,12 +265,16 @@ public class GameController : MonoBehaviour
         }
         else
         {
-            updateInputList();
+            // Once the last target is down, the replay and the timer stop where the run ended.
+            if (_targetsLeft > 0)
+            {
+                updateInputList();
 
-            objectiveScreen.SetActive(false);
-            // Le timer
-            float time = Time.time - gameStartTime;
-            timerText.text = Globals.formatTime(time, false);
+                objectiveScreen.SetActive(false);
+                // Le timer
+                float time = Time.time - gameStartTime;
+                timerText.text = Globals.formatTime(time, false);
+            }
 
             // Le nombre de cibles
             targetsText.text = "x" + (_targetsLeft < 10 ? "0" : "") + _targetsLeft.ToString();
@@ -380,6 +384,8 @@ public class GameController : MonoBehaviour
 
     void endGame()
     {
+        // The player stops with the run, behind the success screen.
+        player.physicsEnabled = false;
         successScreen.SetActive(true);
         // The finish time shown here is the one the score post uses.
         successScreen.transform.Find("Description").gameObject.GetComponent<Text>().text = Globals.formatTime(Time.time - gameStartTime, false);
@@ -413,7 +419,7 @@ public class GameController : MonoBehaviour
         string url = Globals.Instance.HENS_URL + "/events/coupe-crushrun/score";
 
         // Sent as PUT with a JSON body; the reply is expected to be a bare integer from 1 to 5.
-        UnityWebRequest request = UnityWebRequest.Put(url, jsonScore);
+        using UnityWebRequest request = UnityWebRequest.Put(url, jsonScore);
         request.SetRequestHeader("Content-Type", "application/json");
         yield return request.SendWebRequest();
         if (request.result == UnityWebRequest.Result.ConnectionError || request.result == UnityWebRequest.Result.ProtocolError)

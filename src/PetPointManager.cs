@@ -37,6 +37,7 @@ public class PetPointManager : MonoBehaviour
             else {
                 Debug.Log("received: " + webRequest.downloadHandler.text);
             }
+            webRequest.Dispose();
         };
 
     }

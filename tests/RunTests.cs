@@ -25,6 +25,14 @@ public class RunTests
         Assert.Matches(@"^00:0\d\.\d\d$", finish);
         EngineLoop.Frame();
         Assert.Equal("x00", Game.Text("Canvas/Targets"));
+
+        // The run has stopped: the timer and the player stay where it ended.
+        string timer = Game.Text("Canvas/Timer");
+        Vector2 end = Game.Player.rb2d.position;
+        InputSystem.Press(Game.Right);
+        EngineLoop.Frames(30);
+        Assert.Equal(timer, Game.Text("Canvas/Timer"));
+        Assert.Equal(end, Game.Player.rb2d.position);
     }
 
     [Fact]
