@@ -42,7 +42,7 @@ public class EasterEggMusic : MonoBehaviour
         Vector2 playerPosition = player.transform.position;
 
         // compute normal music intensity depending by the distance between the player and the bottom left corner of the scene
-        float normalMusicVolume = Mathf.Clamp((Vector2.Distance(bottomLeftPosition, playerPosition) - minMusicDistance) / maxMusicDistance, 0, musicController.volumeRatio);
+        float normalMusicVolume = Mathf.Clamp((Vector2.Distance(bottomLeftPosition, playerPosition) - minMusicDistance) / (maxMusicDistance - minMusicDistance), 0, musicController.volumeRatio);
         normalSource.volume = normalMusicVolume;
         // The two volumes always sum to the global volume ratio.
         easterSource.volume = musicController.volumeRatio - normalMusicVolume;

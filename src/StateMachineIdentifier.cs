@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Publishes which sub-state machine is active through the "CurrentStateMachine" animator integer,
-/// reset to 0 on exit.
+/// reset to 0 on exit unless another machine has already published its own.
 /// </summary>
 public class StateMachineIdentifier : StateMachineBehaviour
 {
@@ -14,7 +14,10 @@ public class StateMachineIdentifier : StateMachineBehaviour
     }
     public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        // Exiting resets to 0 even if another machine has already set its own identifier.
-        animator.SetInteger("CurrentStateMachine", 0);
+        // A machine entered before this one's exit keeps its identifier.
+        if (animator.GetInteger("CurrentStateMachine") == stateIdentifier)
+        {
+            animator.SetInteger("CurrentStateMachine", 0);
+        }
     }
 }

@@ -101,7 +101,7 @@ public class WorldTests
 
         Game.Player.rb2d.position = new Vector2(35, 0.81f);
         EngineLoop.Frame();
-        float normal = (Vector2.Distance(new Vector2(-10, -4), Game.Player.rb2d.position) - 15) / 60;
+        float normal = (Vector2.Distance(new Vector2(-10, -4), Game.Player.rb2d.position) - 15) / (60 - 15);
         Assert.Equal(normal, easterEgg.normalSource.volume, 4);
         Assert.Equal(1 - normal, easterEgg.easterSource.volume, 4);
     }
@@ -190,9 +190,16 @@ public class WorldTests
         StateMachineIdentifier identifier = ScriptableObject.CreateInstance<StateMachineIdentifier>();
         identifier.stateIdentifier = 3;
 
+        StateMachineIdentifier next = ScriptableObject.CreateInstance<StateMachineIdentifier>();
+        next.stateIdentifier = 5;
+
         identifier.OnStateEnter(animator, new AnimatorStateInfo(), 0);
         Assert.Equal(3, animator.GetInteger("CurrentStateMachine"));
+        // A transition enters the next machine before it exits the first.
+        next.OnStateEnter(animator, new AnimatorStateInfo(), 0);
         identifier.OnStateExit(animator, new AnimatorStateInfo(), 0);
+        Assert.Equal(5, animator.GetInteger("CurrentStateMachine"));
+        next.OnStateExit(animator, new AnimatorStateInfo(), 0);
         Assert.Equal(0, animator.GetInteger("CurrentStateMachine"));
     }
 
