@@ -39,9 +39,9 @@ public class Player : PhysicsBehaviour
 
     private float shineTime;
     private float shineMaxMeter = 1; // seconds
-    private float shineInitialConsuptiom = .17f;
+    private float shineInitialConsumption = .17f;
     private float shineDepletionRate = 1; // per second
-    private float shineRelplenishRate = .085f; // per second
+    private float shineReplenishRate = .085f; // per second
     private float shineMeter = 0.7f;
     private float jumpFrame;
     private float initialGravity = 2.7f;
@@ -78,7 +78,7 @@ public class Player : PhysicsBehaviour
     private PlayerAttacks? bufferedAttack = null;
     private PlayerInput playerInput;
     [HideInInspector] public float volumeRatio = 1;
-    public float getShineInitialConsuption() { return shineInitialConsuptiom; }
+    public float getShineInitialConsumption() { return shineInitialConsumption; }
     public float getShineMaxMeter() { return shineMaxMeter; }
     public GameObject characterSprite { get { return _characterSprite;} }
     public Animator GetCharacterAnimator() { return characterAnimator; }
@@ -380,9 +380,9 @@ public class Player : PhysicsBehaviour
         }
 
         if ((physicsState & States.Shining) == States.Shining) {
-            var x = PlayerPrefs.GetInt(RightStickActionHelper.PREF_NAME);
+            var rightStickActionType = PlayerPrefs.GetInt(RightStickActionHelper.PREF_NAME);
             var shineInputVector = playerInput.actions[RightStickActionHelper.PREF_NAME].ReadValue<Vector2>();
-            if (x == (int)RightStickAction.Shine && shineInputVector.magnitude > .3f) {
+            if (rightStickActionType == (int)RightStickAction.Shine && shineInputVector.magnitude > .3f) {
                 // While shining, the stick only steers: the direction blends toward the input,
                 // weighted 3×, but the glide speed (the magnitude) is kept. The right stick
                 // overrides the left stick when it is bound to Shine and tilted past 0.3.
@@ -409,7 +409,7 @@ public class Player : PhysicsBehaviour
                 // Aerial dash gravity rises as the dash runs out. At dash start (elapsed 0) the
                 // term is (2.7 - 1) / 4 = 0.425; once dashDuration frames have elapsed it reaches
                 // 2.7 / 4 = 0.675.
-                gravityModifier = (initialGravity - Mathf.Min(initialGravity, 0f + ((dashDuration - (fixedFrames - dashFrame))) / dashDuration)) / 4;
+                gravityModifier = (initialGravity - Mathf.Min(initialGravity, (dashDuration - (fixedFrames - dashFrame)) / dashDuration)) / 4;
             }else {
                 move.x = targetVelocity.x;
             }
@@ -531,7 +531,7 @@ public class Player : PhysicsBehaviour
                     jumpFrame = fixedFrames;
                     dashFrame = 0f;
 
-                    velocity.y = 1f * doubleJumpForce;
+                    velocity.y = doubleJumpForce;
 
                     if (Mathf.Abs(velocity.x) < Mathf.Abs(airMaxSpeed * inputVector.x) || Mathf.Sign(inputVector.x) != Mathf.Sign(velocity.x)){
                         velocity.x = airMaxSpeed * inputVector.x;
@@ -556,7 +556,7 @@ public class Player : PhysicsBehaviour
         // Jump at that moment gives the full jumpForce; a released button gives shortJumpForce.
         if (squatFrame != null && (fixedFrames - squatFrame) >= jumpSquatDuration) {
             if (playerInput.actions["Jump"].phase == InputActionPhase.Performed) {
-                velocity.y = 1f * jumpForce;
+                velocity.y = jumpForce;
             } else {
                 velocity.y = shortJumpForce;
             }
@@ -736,9 +736,9 @@ public class Player : PhysicsBehaviour
             return;
         }
 
-        // Starting a shine needs more meter than the initial cost shineInitialConsuptiom (0.17).
+        // Starting a shine needs more meter than the initial cost shineInitialConsumption (0.17).
         // The starting velocity is raised to at least shineMinSpeed, keeping its direction.
-        if (shineMeter > shineInitialConsuptiom) {
+        if (shineMeter > shineInitialConsumption) {
             if (!isAttacking() || canAttackCancel) {
                 if((physicsState & States.Shining) == 0) {
                     
@@ -748,7 +748,7 @@ public class Player : PhysicsBehaviour
 
                     physicsState |= States.Shining;
                     if (!Singleton<Globals>.Instance.isTraining || !Singleton<Globals>.Instance.infiniteMeter) {
-                        shineMeter -= shineInitialConsuptiom;
+                        shineMeter -= shineInitialConsumption;
                     }
                     
 
@@ -885,8 +885,8 @@ public class Player : PhysicsBehaviour
                 // Active hitboxes are tested as circles and assume a CircleCollider2D. Every
                 // target hit restores both dashes and the double jump, and makes the attack
                 // cancellable.
-                Collider2D[] uhh = Physics2D.OverlapCircleAll(bounds.center, (col as CircleCollider2D).radius, LayerMask.GetMask("TargetHurtBoxes"));
-                foreach (Collider2D hit in uhh) {
+                Collider2D[] targetHits = Physics2D.OverlapCircleAll(bounds.center, (col as CircleCollider2D).radius, LayerMask.GetMask("TargetHurtBoxes"));
+                foreach (Collider2D hit in targetHits) {
                     hit.gameObject.GetComponent<Target>().DestroyTarget();
                     GameController.instance.audioSource.clip = targetDestroySound;
                     GameController.instance.audioSource.Play();
@@ -897,8 +897,8 @@ public class Player : PhysicsBehaviour
                 }
 
                 bounds = col.bounds;
-                Collider2D[] uhh2 = Physics2D.OverlapCircleAll(bounds.center, (col as CircleCollider2D).radius, LayerMask.GetMask("FlowerSwitchHurtboxes"));
-                foreach (Collider2D hit in uhh2) {
+                Collider2D[] switchHits = Physics2D.OverlapCircleAll(bounds.center, (col as CircleCollider2D).radius, LayerMask.GetMask("FlowerSwitchHurtboxes"));
+                foreach (Collider2D hit in switchHits) {
                     FlowerSwitch flowerSwitch = hit.gameObject.GetComponent<FlowerSwitch>();
                     // A switch that activates ends the shine, refreshes mobility, damps velocity
                     // to 60%, then adds the switch's explosion push.
@@ -993,10 +993,10 @@ public class Player : PhysicsBehaviour
             physicsState &= ~States.Shining;
             
             if (shineMeter < shineMaxMeter) {
-                // The meter refills at shineRelplenishRate per second, about 11.8 s from empty to
+                // The meter refills at shineReplenishRate per second, about 11.8 s from empty to
                 // full. The check runs before the addition, so it can overshoot shineMaxMeter by
                 // up to one step's worth.
-                shineMeter += Mathf.Min(shineMaxMeter, shineRelplenishRate * Time.deltaTime);
+                shineMeter += Mathf.Min(shineMaxMeter, shineReplenishRate * Time.deltaTime);
             }
         }
     
