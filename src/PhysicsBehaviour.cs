@@ -41,7 +41,7 @@ public class PhysicsBehaviour : MonoBehaviour
     protected static float shellRadius = 0.01f;
     protected static float minGroundNormalY = 0.65f;
     protected static float maxWallNormalY = 0.05f;
-    protected static float mixCeilingNormalY = -0.65f;
+    protected static float maxCeilingNormalY = -0.65f;
 
     /// <summary>
     /// Flags, so MagicWater and Shining can both be set; Shining takes priority.
@@ -181,24 +181,24 @@ public class PhysicsBehaviour : MonoBehaviour
         // walking follows slopes; vertical movement follows.
         Vector2 move = this.velocity * Time.fixedDeltaTime;
         Vector2 moveAlongGround = new Vector2(groundNormal.y, -groundNormal.x) * move.x;
-        bool[] groundedStuff = Movement(ref moveAlongGround, false);
+        bool[] alongGroundContacts = Movement(ref moveAlongGround, false);
         Vector2 moveVertical = Vector2.up * move.y;
 
         fixedDebugLog("FRAMEMOVE: " + move.ToString());
 
-        bool[] wallStuff = Movement(ref moveVertical, true);
+        bool[] verticalContacts = Movement(ref moveVertical, true);
 
         if (collisionEnabled)
         {
 
-            if (!wallStuff[0] && !groundedStuff[0])
+            if (!verticalContacts[0] && !alongGroundContacts[0])
             {
                 grounded = false;
             }
 
             // Wall contact is only dropped when a short cast into the last wall normal hits
             // nothing.
-            if (!wallStuff[1] && !groundedStuff[1] && walled)
+            if (!verticalContacts[1] && !alongGroundContacts[1] && walled)
             {
                 Vector2 dir = -wallNormal;
                 int count2 = rb2d.Cast(dir, contactFilter, hitBuffer, shellRadius);
@@ -258,7 +258,7 @@ public class PhysicsBehaviour : MonoBehaviour
             {
                 // A dry run (applyMovement false) only measures: it sets no contact and kills nothing.
                 // Hit with a deadly
-                if (applyMovement && hitBufferList[i].collider.gameObject.layer == 12.0)
+                if (applyMovement && hitBufferList[i].collider.gameObject.layer == 12)
                 {
                     killSelf();
                 }
@@ -282,7 +282,7 @@ public class PhysicsBehaviour : MonoBehaviour
                     {
                         if (applyMovement && Mathf.Abs(velocity.y) > Mathf.Abs(targetVelocity.x))
                         {
-                            targetVelocity.x = velocity.y * 1f * Mathf.Sign(-groundNormal.x);
+                            targetVelocity.x = velocity.y * Mathf.Sign(-groundNormal.x);
                             velocity.x = targetVelocity.x;
                         }
                     }
@@ -303,7 +303,7 @@ public class PhysicsBehaviour : MonoBehaviour
                     }
                 }
 
-                if (applyMovement && currentNormal.y < mixCeilingNormalY && velocity.y > 0)
+                if (applyMovement && currentNormal.y < maxCeilingNormalY && velocity.y > 0)
                 {
                     velocity.y = velocity.y / 1.21f;
                 }
