@@ -35,10 +35,9 @@ public class CameraBehaviour : MonoBehaviour
     void Start()
     {
         currentCamera = gameObject.GetComponent<Camera>();
-        currentCharacter = (Player) FindObjectOfType(typeof(Player));
+        currentCharacter = FindObjectOfType<Player>();
 
-        var angles = Quaternion.Euler(0, 0, 0);
-        transform.rotation = angles;
+        transform.rotation = Quaternion.Euler(0, 0, 0);
     }
 
     /// <summary>
@@ -73,7 +72,7 @@ public class CameraBehaviour : MonoBehaviour
 
         if (cameraBounds != null && cameraBounds.Length > 0) {
             foreach (Rect bound in cameraBounds) {
-                boundCornersInside.Add(new KeyValuePair<Rect, bool[]>(bound, numberOfPointsInside(bound, currentCameraBounds)));
+                boundCornersInside.Add(new KeyValuePair<Rect, bool[]>(bound, cornersInside(bound, currentCameraBounds)));
             }
         }
 
@@ -185,7 +184,7 @@ public class CameraBehaviour : MonoBehaviour
 
         if (cameraBounds != null && cameraBounds.Length > 0) {
             foreach (Rect bound in cameraBounds) {
-                boundCornersInside.Add(new KeyValuePair<Rect, bool[]>(bound, numberOfPointsInside(bound, currentCameraBounds)));
+                boundCornersInside.Add(new KeyValuePair<Rect, bool[]>(bound, cornersInside(bound, currentCameraBounds)));
             }
         }
 
@@ -256,7 +255,7 @@ public class CameraBehaviour : MonoBehaviour
 
     }
 
-    private bool[] numberOfPointsInside(Rect container, Rect rect) {
+    private bool[] cornersInside(Rect container, Rect rect) {
         // Order is bottom-left, top-left, bottom-right, top-right. Rect.Contains excludes the max
         // edges, so a corner lying exactly on a bound's right or top edge counts as outside.
         return new bool[] { container.Contains(new Vector2(rect.x, rect.y)),
