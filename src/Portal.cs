@@ -39,7 +39,7 @@ public class Portal : MonoBehaviour
 
             if(collidedFrameCount < fadeOutFrames) {
                 Color pc = spriteRenderer.color;
-                pc.a = fadeOutFrames / (float)(collidedFrameCount) / fadeOutFrames;
+                pc.a = fadeOutFrames / collidedFrameCount / fadeOutFrames;
                 spriteRenderer.color = pc;
             } else if(collidedFrameCount == fadeOutFrames) {
                 Vector2 vec = Vector2.zero;
@@ -96,7 +96,7 @@ public class Portal : MonoBehaviour
 				GameController.instance.cameraController.transitionFactor = 10;
             } else if(collidedFrameCount >= fadeOutFrames + cameraTransitionFrames & collidedFrameCount < totalFrames) {
                 Color c = spriteRenderer.color;
-                c.a = 1-(fadeInFrames / (float)(collidedFrameCount - (fadeOutFrames + cameraTransitionFrames)) / fadeInFrames);
+                c.a = 1-(fadeInFrames / (collidedFrameCount - (fadeOutFrames + cameraTransitionFrames)) / fadeInFrames);
                 spriteRenderer.color = c;
             } else if(collidedFrameCount >= totalFrames) {
                 Color c = spriteRenderer.color;
