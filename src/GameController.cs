@@ -44,7 +44,7 @@ public class GameController : MonoBehaviour
 
 
     public AudioSource audioSource;
-    public UnityEngine.UI.Slider volumeSlider;
+    public Slider volumeSlider;
 
     /// <summary>
     /// Also persists the value, so it is reloaded on the next Awake.
@@ -86,10 +86,10 @@ public class GameController : MonoBehaviour
                 int bindingCount = 0;
                 foreach (InputBinding ib in action.bindings)
                 {
-                    string temp = PlayerPrefs.GetString(action.name + "/" + bindingCount.ToString());
-                    if (!string.IsNullOrEmpty(temp))
+                    string overridePath = PlayerPrefs.GetString(action.name + "/" + bindingCount.ToString());
+                    if (!string.IsNullOrEmpty(overridePath))
                     {
-                        action.ApplyBindingOverride(bindingCount, temp);
+                        action.ApplyBindingOverride(bindingCount, overridePath);
                     }
                     bindingCount += 1;
                 }
@@ -300,8 +300,6 @@ public class GameController : MonoBehaviour
             PolygonMesh2D[] polygons = FindObjectsOfType<PolygonMesh2D>();
             foreach (PolygonMesh2D polygon in polygons)
             {
-                Vector3 playerPos = player.transform.position;
-                playerPos.z = polygon.transform.position.z;
                 if (polygon.polygon.OverlapPoint(player.transform.position))
                 {
                     player.setPhysicState(PhysicsBehaviour.States.MagicWater, true);
@@ -331,11 +329,11 @@ public class GameController : MonoBehaviour
             inputCode |= (int)Inputs.Attack;
         }
 
-        Vector2 velocity = new Vector2(Input.GetAxisRaw("Horizontal"), Input.GetAxisRaw("Vertical"));
-        velocity = velocity.normalized;
+        Vector2 direction = new Vector2(Input.GetAxisRaw("Horizontal"), Input.GetAxisRaw("Vertical"));
+        direction = direction.normalized;
         // Axes are shifted from -1..1 to 0..2000; straight right gives x=2000, y=1000.
-        int horizontalVelocity = Mathf.FloorToInt((velocity.x + 1f) * 1000);
-        int upVelocity = Mathf.FloorToInt((velocity.y + 1f) * 1000);
+        int horizontalVelocity = Mathf.FloorToInt((direction.x + 1f) * 1000);
+        int upVelocity = Mathf.FloorToInt((direction.y + 1f) * 1000);
 
         // dt is cut to whole microseconds then shown in ms, e.g. 0.0166667 s becomes 16.666.
         inputList.Add(inputCode + "|" + horizontalVelocity + "|" + upVelocity + "|"+Mathf.FloorToInt((Time.deltaTime*1000000))/1000f);
