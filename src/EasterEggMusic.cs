@@ -11,7 +11,7 @@ public class EasterEggMusic : MonoBehaviour
     public AudioSource easterSource;
     public MusicBehaviour musicController;
     public Player player;
-    int i = 0;
+    int updateCount = 0;
 
     // Start is called before the first frame update
     void Start()
@@ -33,11 +33,11 @@ public class EasterEggMusic : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (i == 0)
+        if (updateCount == 0)
         {
             Debug.Log("first update easter egg: volume ratio is at : " + musicController.volumeRatio);
         }
-        i++;
+        updateCount++;
         Vector2 bottomLeftPosition = transform.position;
         Vector2 playerPosition = player.transform.position;
 

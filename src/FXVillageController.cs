@@ -65,7 +65,7 @@ public class FXVillageController : MonoBehaviour
         }
 
         // subscribe to the event
-        currentFXHandler.endActions += new FXEventHandler.EndActions(onAnimationEnded);
+        currentFXHandler.endActions += onAnimationEnded;
     }    
 
 
