@@ -622,17 +622,15 @@ public class Player : PhysicsBehaviour
     }
 
     private void computeHorizontalDashForce() {
+        // The dash speed is dashForce, or the current target speed if that is higher, so a dash
+        // never slows a faster run.
+        float velo = dashForce > Mathf.Abs(targetVelocity.x) ? dashForce : Mathf.Abs(targetVelocity.x);
         if (inputVector.x == 0) {
-            // The dash speed is dashForce, or the current target speed if that is higher, so a
-            // dash never slows a faster run. With no stick input the dash goes the way the sprite
-            // faces.
-            float velo = dashForce > Mathf.Abs(targetVelocity.x) ? dashForce : Mathf.Abs(targetVelocity.x);
+            // With no stick input the dash goes the way the sprite faces.
             move.x = (_characterSprite.transform.rotation.eulerAngles.y == 0 ? 1 : -1) * velo;
         } else if (grounded && inputVector.y <= 0) {
-            float velo = dashForce > Mathf.Abs(targetVelocity.x) ? dashForce : Mathf.Abs(targetVelocity.x);
             move.x = Mathf.Sign(inputVector.x) * velo;
         } else {
-            float velo = dashForce > Mathf.Abs(targetVelocity.x) ? dashForce : Mathf.Abs(targetVelocity.x);
             move.x = inputVector.normalized.x * velo;
         }
         targetVelocity.x = move.x;
