@@ -128,9 +128,9 @@ public class Portal : MonoBehaviour
             rb.position.x - colRb.position.x,
             rb.position.y - colRb.position.y);
         
-        // Teleports only when idle, a target is set, the player moves toward this portal's centre
-        // (dot > 0), and the collider is not a Hitbox.
-        if(collidedFrameCount == -1 && targetPortal && Vector2.Dot(vel.normalized, normalVec.normalized) > 0 && collider.GetComponent<Hitbox>() == null) {
+        // Teleports only when a target is set, the player moves toward this portal's centre
+        // (dot > 0), and the collider is not a Hitbox; the idle check is made on entry above.
+        if(targetPortal && Vector2.Dot(vel.normalized, normalVec.normalized) > 0 && collider.GetComponent<Hitbox>() == null) {
             float targetAngle = (targetPortal.GetComponent<Rigidbody2D>().rotation + 90) * Mathf.Deg2Rad;
             Vector2 normVec = new Vector2(
                 Mathf.Cos(targetAngle), 
